@@ -194,7 +194,7 @@ namespace FluidX3D
         }
 
         /// <summary>True if the FluidX3D source tree is installed (override > env > default), false otherwise.</summary>
-        private static bool IsSourceInstalled(string overrideDir, out string resolved)
+        internal static bool IsSourceInstalled(string overrideDir, out string resolved)
         {
             // Lookup order is settings override, then EDDY_FLUIDX3D_SOURCE, then the default
             // install path; resolved always holds the last candidate tried so the warning can name
