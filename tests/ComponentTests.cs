@@ -28,15 +28,15 @@ public class ComponentTests : IDisposable
     private static object Output(GH_Component component, int index) => component.Params.Output[index].VolatileData[0];
 
     /// <summary>The canvas: ABL Flow and Run Settings wired into Run, then the Prepare (4) or Run (5) toggle clicked.</summary>
-    private FluidX3DRunCMP Click(int toggle, string source = null, bool interactive = false, bool abl = true, bool buildings = true)
+    private FluidX3DRunCMP Click(int toggle, string source = null, bool interactive = false, bool abl = true, bool buildings = true, bool settings = true, double wind = 1.0)
     {
         var mesh = new Mesh();
         foreach (var (x, y, z) in new[] { (0, 0, 2), (4, 0, 2), (4, 4, 2), (0, 4, 2), (0, 0, 7) }) mesh.Vertices.Add(x, y, z);
         mesh.Faces.AddFace(0, 1, 2, 3);
         mesh.Faces.AddFace(0, 1, 4);
-        var flow = Solve(new AblFlowCMP(), 6.0, 12.0, 0.2, new Vector3d(1.0, 0.0, 0.0));
+        var flow = Solve(new AblFlowCMP(), 6.0, 12.0, 0.2, new Vector3d(wind, 0.0, 0.0));
         var run = Solve(new FluidX3DRunCMP(), buildings ? mesh : null, abl ? Output(flow, 0) : null,
-            Output(Solve(new FluidX3DRunSettingsCMP(), 64, 12.0, 3.0, 2.0, source ?? StandIn, interactive, "1280 x 720"), 0), _dir);
+            settings ? Output(Solve(new FluidX3DRunSettingsCMP(), 64, 12.0, 3.0, 2.0, source ?? StandIn, interactive, "1280 x 720"), 0) : null, _dir);
         ((GH_ToggleParam)run.Params.Input[toggle]).Click();
         return run;
     }
@@ -83,6 +83,16 @@ public class ComponentTests : IDisposable
         var stl = File.ReadAllBytes(Path.Combine(_dir, "FluidX3D", "buildings.stl"));
         Assert.Equal((84 + 3 * 50, 3u, 0f), (stl.Length, BitConverter.ToUInt32(stl, 80), BitConverter.ToSingle(stl, 104)));
         Assert.True(File.Exists(Path.Combine(_dir, "FluidX3D", "solver", "bin", "FluidX3D")));
+    }
+
+    [Fact]
+    public void PrepareFallsBackOnDefaults()
+    {
+        Environment.SetEnvironmentVariable("EDDY_FLUIDX3D_SOURCE", StandIn);
+        Assert.Equal("Prepared", Click(4, settings: false, wind: 0.0).Message);
+        Environment.SetEnvironmentVariable("EDDY_FLUIDX3D_SOURCE", null);
+        Assert.Contains("1000u)", Case("setup.cpp"));
+        Assert.Contains("float3(0.0f, -1.0f, 0.0f)", Case("setup.cpp"));
     }
 
     [Fact]
